@@ -87,17 +87,14 @@ namespace AlreLio
                 if (!string.IsNullOrEmpty(p.MainWindowTitle) && p.MainWindowTitle.Contains("Chrome"))
                 {
                     ShowWindow(p.MainWindowHandle, SW_SHOWNORMAL);
-                    IntPtr hWnd = p.MainWindowHandle;
                     // Only SWP_NOOWNERZORDER is passed, so the call both moves and resizes the
                     // window.
-                    int uFlags = SWP_NOOWNERZORDER; // 0x200
-                    IntPtr chromeMovingResult;
                     // Fills the monitor's working area, which leaves out the taskbar. For example,
                     // a working area at Left 1920, Top 0, 1920 by 1040 puts the window at (1920,
                     // 0) with that size.
-                    chromeMovingResult = SetWindowPos((IntPtr)hWnd, 0, Screen.AllScreens[screenNumber].WorkingArea.Left,
+                    SetWindowPos(p.MainWindowHandle, 0, Screen.AllScreens[screenNumber].WorkingArea.Left,
                         Screen.AllScreens[screenNumber].WorkingArea.Top, Screen.AllScreens[screenNumber].WorkingArea.Width,
-                        Screen.AllScreens[screenNumber].WorkingArea.Height, uFlags);
+                        Screen.AllScreens[screenNumber].WorkingArea.Height, SWP_NOOWNERZORDER);
 
                     // 9 is SW_RESTORE, so a minimized window is restored before it is focused.
                     if (IsIconic(p.MainWindowHandle))
